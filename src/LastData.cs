@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LastData {
+	public string BGM;
+	public string backgroundImage;
+}

@@ -1,0 +1,25 @@
+using Mgl;
+using UnityEngine;
+
+public class MyI18n : I18n {
+	public static readonly MyI18n instance = new MyI18n();
+	public static string NO_INTERNET_CONNECTION = "NO_INTERNET_CONNECTION";
+	public static string SYNCHRONIZED_TO_ORHER_DEVICE = "SYNCHRONIZED_TO_ORHER_DEVICE";
+	public static string VIDEO_AD_IS_NOT_AVAIABLE = "VIDEO_AD_IS_NOT_AVAIABLE";
+	public static string WATCH_VIDEO_AD_UNTILL_THE_END = "WATCH_VIDEO_AD_UNTILL_THE_END";
+	public static string IN_DEVELOPMENT = "IN_DEVELOPMENT";
+	public static string NOTIFICATION = "NOTIFICATION";
+	public static string CANNOT_CONNECT_TO_SERVER = "CANNOT_CONNECT_TO_SERVER";
+	public static string THIS_FUNCTION_IS_NOT_SUPPORTED = "THIS_FUNCTION_IS_NOT_SUPPORTED";
+	public static string PURCHASE_SUCCESS = "PURCHASE_SUCCESS";
+	public static string PURCHASE_FAILED = "PURCHASE_FAILED";
+	public static string CANNOT_PARSE_DATA_RESPONSE_FROM_SERVER = "CANNOT_PARSE_DATA_RESPONSE_FROM_SERVER";	
+	public static string STORY_DATA_IS_NULL = "STORY_DATA_IS_NULL";
+	public static string DOWNLOAD_DATA_ERROR = "DOWNLOAD_DATA_ERROR";
+	public static string RESTART_READING_MAIN_STORY = "RESTART_READING_MAIN_STORY";
+	public static string ENDING_STORY_IS_READY = "ENDING_STORY_IS_READY";
+	public static string REACHED_MAX_WATCH_VIDEO_PER_DAY = "REACHED_MAX_WATCH_VIDEO_PER_DAY";
+	public static string TRY_AGAIN_AFTER_30_SECONDS = "TRY_AGAIN_AFTER_30_SECONDS";
+	public static string DATA_IS_MISSING = "DATA_IS_MISSING";
+
+}
