@@ -83,8 +83,7 @@ public class HttpManager
         {
             if (www.isNetworkError)
             {
-                // The message used for a network failure here is not the same one Get uses.
-                callback(JsonUtility.ToJson(new HttpError(0, 0, MyI18n.instance.__(MyI18n.SYNCHRONIZED_TO_ORHER_DEVICE))), null);
+                callback(JsonUtility.ToJson(new HttpError(0, 0, MyI18n.instance.__(MyI18n.CANNOT_CONNECT_TO_SERVER))), null);
             }
             else
             {
