@@ -28,6 +28,7 @@ namespace UnityEngine
         readonly string url;
         readonly UnityWebRequest request;
         readonly AsyncOperation operation;
+        Texture2D decoded;
 
         public WWW(string url)
         {
@@ -38,7 +39,8 @@ namespace UnityEngine
 
         public override bool keepWaiting => !operation.isDone;
         public string error => request.error;
-        public Texture2D texture => Texture2D.FromBytes(request.downloadHandler.data);
+        // Decoded once, on the first read.
+        public Texture2D texture => decoded ?? (decoded = Texture2D.FromBytes(request.downloadHandler.data));
 
         public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) =>
             AudioClip.Create(Path.GetFileNameWithoutExtension(url), request.downloadHandler.data);
