@@ -53,6 +53,10 @@ public class EventBannerScript : MonoBehaviour {
             isOutOfScreen = true;
             Debug.Log(bottomRightCorner.ToString() + " OUT OF SCREEN"); 
             this.Clone();
+            // The copy takes this banner's place at the end of the strip. The strip moves right by this
+            // banner's width, so the others stay where they are once it is gone.
+            this.parentTransform.localPosition += new Vector3(base.gameObject.GetComponent<RectTransform>().rect.width, 0, 0);
+            Destroy(base.gameObject);
         }
     }
 

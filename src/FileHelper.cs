@@ -32,8 +32,8 @@ public class FileHelper
 
     /// <summary>
     /// Saves the response body under persistentDataPath by file name. On a network or HTTP error,
-    /// callback gets false and the error text. If the write throws, it is only logged and callback
-    /// is never called, so a DownloadFiles batch would wait forever.
+    /// callback gets false and the error text. If the write throws, callback gets false and the
+    /// exception's message.
     /// </summary>
     IEnumerator Download(string url, Action<bool, string> callback)
     {
@@ -65,6 +65,10 @@ public class FileHelper
                 catch (Exception e)
                 {
                     Debug.Log("Save file error: " + e.Message);
+                    if (callback != null)
+                    {
+                        callback(false, e.Message);
+                    }
                 }
             }
         }
@@ -123,6 +127,7 @@ public class FileHelper
         {
             OnDone(null);
         }
+        www.Dispose();
     }
 
     IEnumerator DownLoadAudioClipAndSaveReturnAudioClipIEnumerator(string soundUrl, Action<AudioClip> OnDone)
@@ -147,6 +152,7 @@ public class FileHelper
         {
             OnDone(null);
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -316,6 +322,7 @@ public class FileHelper
             yield return www.SendWebRequest();
             AudioClip audioClip = DownloadHandlerAudioClip.GetContent(www);
             callback(audioClip);
+            www.Dispose();
         }
         else
         {
@@ -404,6 +411,7 @@ public class FileHelper
             Texture texture = ((DownloadHandlerTexture)www.downloadHandler).texture;
             callback(texture);
         }
+        www.Dispose();
     }
 
     /// <summary>

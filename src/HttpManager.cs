@@ -57,6 +57,7 @@ public class HttpManager
         {
             callback(null, www.downloadHandler.text);
         }
+        www.Dispose();
     }
 
     public IEnumerator Post(string uri, string json, Action<string, string> callback)
@@ -94,5 +95,6 @@ public class HttpManager
         {
             callback(null, www.downloadHandler.text);
         }
+        www.Dispose();
     }
 }

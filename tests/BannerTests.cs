@@ -36,7 +36,7 @@ public class BannerTests : GameTest
     }
 
     [Fact]
-    public void TheStripMovesLeftAndABannerThatLeavesIsClonedOnceAtTheEnd()
+    public void TheStripMovesLeftAndABannerThatLeavesMovesOnceToTheEnd()
     {
         ServeGame(TwoEvents);
         StartGame();
@@ -52,10 +52,12 @@ public class BannerTests : GameTest
         {
             Engine.RunFrame(0);
         }
+        // The banner that left is gone, and the others stay where they were.
         var banners = Banners();
-        Assert.Equal(5, banners.Length);
-        Assert.Equal(-801 + 4 * 800 + 400, banners[4].transform.position.x);
-        banners[4].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(4, banners.Length);
+        Assert.Equal(-801 + 800 + 400, banners[0].transform.position.x);
+        Assert.Equal(-801 + 4 * 800 + 400, banners[3].transform.position.x);
+        banners[3].GetComponent<Button>().onClick.Invoke();
         Assert.Equal("s1", GameControllerScript.instance.sideStoryId);
     }
 

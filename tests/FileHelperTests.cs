@@ -30,6 +30,13 @@ public class FileHelperTests : GameTest
         Assert.Equal("b", File.ReadAllText(Path.Combine(deviceFolder, "b.txt")));
         Assert.Equal(new[] { false }, Download("a.txt", "missing.txt"));
         Assert.Equal(new[] { true }, Download());
+
+        // A file that can't be written on the device fails the batch too.
+        var blocked = Path.Combine(deviceFolder, "a.txt");
+        File.Delete(blocked);
+        Directory.CreateDirectory(blocked);
+        Assert.Equal(new[] { false }, Download("a.txt"));
+        Directory.Delete(blocked);
     }
 
     [Fact]
