@@ -215,8 +215,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Start on the behaviours that have not started, Update on the started ones (both only where the
-        /// object is active in the hierarchy), coroutines resumed once what they yielded is done, layout
-        /// groups laid out, and destroyed objects removed.
+        /// object is active in the hierarchy), coroutines resumed once what they yielded is done, destroyed
+        /// objects removed, and then layout groups laid out, as Unity does before it draws the frame.
         /// </summary>
         public static void RunFrame(float deltaTime)
         {
@@ -247,14 +247,14 @@ namespace UnityEngine
                     Step(coroutine);
                 }
             }
-            foreach (var group in Behaviours().OfType<HorizontalLayoutGroup>())
-            {
-                group.Layout();
-            }
             foreach (var gameObject in objects.Where(o => o.destroyed).ToList())
             {
                 gameObject.transform.SetParent(null, false);
                 objects.Remove(gameObject);
+            }
+            foreach (var group in Behaviours().OfType<HorizontalLayoutGroup>())
+            {
+                group.Layout();
             }
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI), events (UnityEngine.Events) and event system
 // (UnityEngine.EventSystems); and for DOTween's namespace, which the scripts import and don't call.
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.Events
@@ -111,15 +110,12 @@ namespace UnityEngine.UI
     {
         public RectOffset padding = new RectOffset();
 
-        /// <summary>
-        /// Places the children left to right by their widths, from the top left less the padding. A destroyed
-        /// child has left the layout: Unity removes it after the Update loop, before the canvas is laid out.
-        /// </summary>
+        /// <summary>Places the children left to right by their widths, from the top left less the padding.</summary>
         internal void Layout()
         {
             var area = ((RectTransform)transform).rect;
             float x = area.xMin;
-            foreach (RectTransform child in transform.children.Where(c => !c.gameObject.destroyed))
+            foreach (RectTransform child in transform.children)
             {
                 child.localPosition = new Vector3(x + child.pivot.x * child.sizeDelta.x, area.yMax - padding.top - (1 - child.pivot.y) * child.sizeDelta.y, 0);
                 x += child.sizeDelta.x;
