@@ -115,7 +115,7 @@ public static class Program
             + " | notification " + (controller.notificationScreen.activeSelf ? controller.notificationText.text : "-");
     }
 
-    static EventBannerScript[] Banners() => EventsScrollViewScript.instance.GetComponentsInChildren<EventBannerScript>();
+    public static EventBannerScript[] Banners() => EventsScrollViewScript.instance.GetComponentsInChildren<EventBannerScript>();
 
     static GameObject Panel(GameObject parent, string name, float x, float y, float width, float height, bool active)
     {

@@ -18,8 +18,8 @@ public class BannerTests : GameTest
 
         Serve("api/events", "[" + Event("A") + "]");
         EventsScrollViewScript.instance.ShowEvents();
-        RunUntil(() => Banners().Length == 1 && Banners()[0].GetComponent<Image>().sprite != null);
-        var banner = (RectTransform)Banners()[0].transform;
+        RunUntil(() => Program.Banners().Length == 1 && Program.Banners()[0].GetComponent<Image>().sprite != null);
+        var banner = (RectTransform)Program.Banners()[0].transform;
         Assert.Same(EventsScrollViewScript.instance.container.transform, banner.parent);
         Assert.Equal((0.5f, 0.5f, 0.5f, 0.5f), (banner.anchorMin.x, banner.anchorMin.y, banner.anchorMax.x, banner.anchorMax.y));
         Engine.RunFrame(1);
@@ -40,7 +40,7 @@ public class BannerTests : GameTest
     {
         ServeGame(TwoEvents);
         StartGame();
-        RunUntil(() => Banners().Length == 4);
+        RunUntil(() => Program.Banners().Length == 4);
         var content = EventsScrollViewScript.instance.content.transform;
         float x = content.position.x;
         Engine.RunFrame(0.5f);
@@ -53,7 +53,7 @@ public class BannerTests : GameTest
             Engine.RunFrame(0);
         }
         // The banner that left is gone, and the others stay where they were.
-        var banners = Banners();
+        var banners = Program.Banners();
         Assert.Equal(4, banners.Length);
         Assert.Equal(-801 + 800 + 400, banners[0].transform.position.x);
         Assert.Equal(-801 + 4 * 800 + 400, banners[3].transform.position.x);
@@ -66,7 +66,7 @@ public class BannerTests : GameTest
     {
         ServeGame("[" + Event("C") + "," + TwoEvents.Trim('[', ']') + "]");
         StartGame();
-        RunUntil(() => Banners().Length == 3);
+        RunUntil(() => Program.Banners().Length == 3);
         Application.openedURL = null;
         Assert.StartsWith("screen B1 ", Program.Run("banner 1"));
         Assert.Null(Application.openedURL);

@@ -80,8 +80,6 @@ public abstract class GameTest : IDisposable
         Program.BuildScene();
     }
 
-    protected static EventBannerScript[] Banners() => EventsScrollViewScript.instance.GetComponentsInChildren<EventBannerScript>();
-
     protected static void RunUntil(Func<bool> done)
     {
         for (int i = 0; i < 600 && !done(); i++)

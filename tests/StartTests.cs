@@ -14,11 +14,11 @@ public class StartTests : GameTest
         ServeGame(TwoEvents);
         StartGame();
         var carousel = CharactersScrollViewScript.instance;
-        RunUntil(() => Banners().Length == 4 && carousel.rawImages.All(i => i.texture != null)
+        RunUntil(() => Program.Banners().Length == 4 && carousel.rawImages.All(i => i.texture != null)
             && Count("GameConfig Get Success") == 2 && Count("FirebaseManager Init: Completed") == 1);
         Assert.Equal(1, Count("OnInitialized: PASS"));
         Assert.True(GameControllerScript.instance.screenB1.activeSelf);
-        foreach (var banner in Banners())
+        foreach (var banner in Program.Banners())
         {
             banner.GetComponent<Button>().onClick.Invoke();
         }
