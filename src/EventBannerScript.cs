@@ -63,7 +63,7 @@ public class EventBannerScript : MonoBehaviour {
     private void Clone()
     {
         // The copy is made from the current object, which may already have scrolled off screen.
-        var obj = Instantiate(base.gameObject, new Vector3(0, 0, 0), Quaternion.identity); 
+        var obj = Instantiate(base.gameObject, Vector3.zero, Quaternion.identity); 
         obj.transform.SetParent(this.parentTransform, false);
         obj.GetComponent<EventBannerScript>().SetParentTransform(this.parentTransform);
         // The Button listeners from the copied object are not carried over, so the click action is

@@ -71,7 +71,7 @@ public class EventsScrollViewScript : MonoBehaviour {
 
     void CreateEventBannerView(EventBanner eventBanner) {
         GameObject buttonPrefab = Resources.Load("Prefabs/B1/EventBannerButton") as GameObject;
-        GameObject button = Instantiate(buttonPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject button = Instantiate(buttonPrefab, Vector3.zero, Quaternion.identity);
 
         Image image = button.GetComponent<Image>();
         image.sprite = null;
@@ -92,7 +92,7 @@ public class EventsScrollViewScript : MonoBehaviour {
 
     void CreateOneEventBannerView(EventBanner eventBanner) {
         GameObject buttonPrefab = Resources.Load("Prefabs/B1/EventBannerButton") as GameObject;
-        GameObject button = Instantiate(buttonPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject button = Instantiate(buttonPrefab, Vector3.zero, Quaternion.identity);
 
         Image image = button.GetComponent<Image>();
         image.sprite = null;

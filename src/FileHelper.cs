@@ -88,7 +88,7 @@ public class FileHelper
         Debug.Log("LoadImage www.error: " + www.error);
         if (www.texture != null && string.IsNullOrEmpty(www.error))
         {
-            Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.zero);
             // The texture is saved as PNG after decoding, so the file on disk may not match the
             // served bytes byte for byte.
             SaveTextureToPNGOnDisk(sprite.texture, savePath);
