@@ -147,19 +147,15 @@ public class CharactersScrollViewScript : MonoBehaviour, IEndDragHandler
 
     void SetImageWidth()
     {
-        float screenWidth = GameControllerScript.instance.screenB1.GetComponent<RectTransform>().rect.width;
-        int shortScreenWidth = Utils.GetScreenWidth();
         // Both loops here are empty, so 16:8 screens leave the image sizes unchanged.
         if (Utils.Is1608ScreenRatio())
         {
-            float smallerLength = shortScreenWidth > screenWidth ? shortScreenWidth: screenWidth;
             foreach (Image i in images){
             }
             foreach (RawImage i in rawImages){
             }
         }
         if (Utils.Is0403ScreenRatio()) {
-            float smallerLength = shortScreenWidth > screenWidth ? shortScreenWidth: screenWidth;
             float scale = Utils.GetScale(Constants.REFERENCE_SCREEN, Constants.SCALER);
             foreach (RawImage i in rawImages){
                 // The width is the screen width divided by the canvas scale, and the height delta
@@ -295,10 +291,9 @@ public class CharactersScrollViewScript : MonoBehaviour, IEndDragHandler
         Debug.Log("orthographicSize: " + Camera.main.orthographicSize);
         Debug.Log("aspect: " + Camera.main.aspect);
         if (Utils.Is0403ScreenRatio()) {
-            RectTransform contents_rt = charactersScrollContent.GetComponent<RectTransform>();
-            HorizontalLayoutGroup scrollViewContentAgent = charactersScrollContent.GetComponent<HorizontalLayoutGroup>();
+            HorizontalLayoutGroup horizontalLayoutGroup = charactersScrollContent.GetComponent<HorizontalLayoutGroup>();
             // On 4:3 screens the content is pushed down 320 units.
-            scrollViewContentAgent.padding.top = 320; 
+            horizontalLayoutGroup.padding.top = 320; 
         }
     }
 }

@@ -54,8 +54,7 @@ public class EventsScrollViewScript : MonoBehaviour {
                 events.Add(events[1]);
             }
             for (int i = 0; i < events.Count; i++) {
-                int tmp = i;
-                CreateEventBannerView(events[tmp]);
+                CreateEventBannerView(events[i]);
             }
         }
         else {

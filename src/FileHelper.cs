@@ -20,14 +20,12 @@ public class FileHelper
     /// </summary>
     private string GetFileNameFromPath(string url)
     {
-        string fileName = string.Empty;
         Uri uri;
         if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
         {
             uri = new Uri(url);
         }
-        fileName = Path.GetFileName(uri.LocalPath);
-        return fileName;
+        return Path.GetFileName(uri.LocalPath);
     }
 
     /// <summary>
@@ -202,10 +200,10 @@ public class FileHelper
 
     public void SaveTextureToPNGOnDisk(Texture2D texture, string fullPath)
     {
-        byte[] _bytes = texture.EncodeToPNG();
-        File.WriteAllBytes(fullPath, _bytes);
+        byte[] bytes = texture.EncodeToPNG();
+        File.WriteAllBytes(fullPath, bytes);
         // Integer division, so 1500 bytes logs as 1Kb.
-        Debug.Log(_bytes.Length / 1024 + "Kb was saved as: " + fullPath);
+        Debug.Log(bytes.Length / 1024 + "Kb was saved as: " + fullPath);
     }
 
     private void DownloadFile(string url, MonoBehaviour monoBehaviour, Action<bool, string> callback)
@@ -301,8 +299,7 @@ public class FileHelper
             // decoded image.
             Texture2D loadTexture = new Texture2D(1, 1);
             loadTexture.LoadImage(bytes);
-            Sprite someSprite = Sprite.Create(loadTexture, new Rect(0f, 0f, loadTexture.width, loadTexture.height), new Vector2(0.5f, 0.5f));
-            return someSprite;
+            return Sprite.Create(loadTexture, new Rect(0f, 0f, loadTexture.width, loadTexture.height), new Vector2(0.5f, 0.5f));
         }
 
         return null;
@@ -371,10 +368,9 @@ public class FileHelper
 
     IEnumerator LoadSprite(string path, Action<Sprite> callback)
     {
-        string pathToFile = string.Empty;
         // Builds a file: URI from an absolute local path. A relative path throws here.
         Uri uri = new Uri(path);
-        pathToFile = uri.AbsoluteUri;
+        string pathToFile = uri.AbsoluteUri;
         Debug.Log("pathToFile : " + pathToFile);
         WWW www = new WWW(pathToFile);
         yield return www;
@@ -385,9 +381,8 @@ public class FileHelper
 
     IEnumerator LoadTexture(string path, Action<Texture> callback)
     {
-        string pathToFile = string.Empty;
         Uri uri = new Uri(path);
-        pathToFile = uri.AbsoluteUri;
+        string pathToFile = uri.AbsoluteUri;
         Debug.Log("LoadTexture pathToFile : " + pathToFile);
         WWW www = new WWW(pathToFile);
         yield return www;
