@@ -21,8 +21,8 @@ public class MainStory {
 					callback(null, null);
 				}
 				else {
-					MainStory messages = JsonHelper.ToObject<MainStory>(jsonData);
-					callback(null, messages);
+					MainStory mainStory = JsonHelper.ToObject<MainStory>(jsonData);
+					callback(null, mainStory);
 				}
 			}
 		}));
