@@ -122,7 +122,7 @@ public static class Program
         var panel = new GameObject(name);
         var rect = (RectTransform)panel.transform;
         rect.SetParent(parent?.transform, false);
-        rect.pivot = new Vector2(0, 0);
+        rect.pivot = Vector2.zero;
         rect.sizeDelta = new Vector2(width, height);
         rect.localPosition = new Vector3(x, y, 0);
         panel.SetActive(active);
